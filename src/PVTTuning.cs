@@ -321,15 +321,14 @@ namespace PVTCalClass
             dr1[FortranConstants._fmId_1] = fmid;
             dr1[FortranConstants._ftypeId_2] = (int)FortranConstants.FluidCategoryFortran.Gas_Condensate;
             dr1[FortranConstants._exptID_3] = (int)FortranConstants.ExptTypeFortran.CCE_EXPT;
-            // This uses LabData.Count, but PanSys40PopulateExptDataForTuning skips rows with no
-            // positive observed value. When rows are skipped, this count can be larger than the
-            // number of rows actually added.
-            dr1[FortranConstants._dpId_4] = LabData.Count;
             exptinfodt.Rows.Add(dr1);
 
             // CCE rows must follow the saturation row, because the experiment info rows are in
             // that same order and results are read back by position.
             PanSys40PopulateExptDataForTuning(ref exdt);
+            // PanSys40PopulateExptDataForTuning skips lab rows with no positive observed value, so
+            // the data-point count is the number of rows it added after the saturation row.
+            dr1[FortranConstants._dpId_4] = exdt.Rows.Count - 1;
             PanSys40PopulateExptWtDataForTuning(ref wtdt);
 
 

@@ -135,5 +135,18 @@ namespace PVTCalClass.Tests
             Assert.Equal(0, result);
             Assert.Equal("Volatile Oil", fluidType);
         }
+
+        [Fact]
+        public void RowWithoutObservationIsLeftOutOfTheCCEExperiment()
+        {
+            double tunedSatPressure = 0;
+            DataTable table = LabTable(new object[] { 4200, null, 1.0, null, null }, new object[] { 3500, null, null, null, null },
+                new object[] { 3000, null, 1.3, null, null });
+
+            int result = Tune(220, 4200, table, 50, 0.7, 60, ref tunedSatPressure, out string fluidType, out List<CCETuple> tuned, out double[] coefficients);
+
+            Assert.Equal(0, result);
+            Assert.Equal(new double[] { 4200, 3000 }, tuned.Select(t => t.Pressure));
+        }
     }
 }
