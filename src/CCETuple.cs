@@ -49,7 +49,7 @@ namespace PVTCalClass
             {
                 // A null cell sets its field to -1. The tuning code counts only positive values as
                 // observations, so -1 reads as not observed.
-                if (dt.Rows[i].ItemArray[j] == DBNull.Value || dt.Rows[i].ItemArray[j] == DBNull.Value)
+                if (dt.Rows[i].ItemArray[j] == DBNull.Value)
                 {
                    switch (j)
                     {
