@@ -33,11 +33,6 @@ namespace PVTCalClass
         private List<CCETuple> dtPan;
 
         /// <summary>
-        /// Number of rows in the PVT Data Table
-        /// </summary>
-        private int iNoOfRows;
-
-        /// <summary>
         /// Weights used for the experiment and its data columns
         /// </summary>
         private double ExptWt = 1.0;
@@ -89,7 +84,6 @@ namespace PVTCalClass
             LabData = new List<CCETuple>(ObjDataTable.Rows.Count);
             this.Temperature = Temp;
             this.SatPr = SatPr;
-            iNoOfRows = ObjDataTable.Rows.Count;
             for (int i = 0; i < ObjDataTable.Rows.Count; i++)
             {
                 // CCETuple reads fixed column positions from the row. Pressure at 0, drop-out at
@@ -260,25 +254,19 @@ namespace PVTCalClass
 
             //Initialise PVT tuning Return
             int PVTTunedRes = 0;
-            //Initialise Call Back Saturation Pressure
-            double P = 0;
 
-            //fill user input PVT table from VB class object            
-            dtPan = new List<CCETuple>(iNoOfRows);
-            // The list just allocated is replaced at once by the caller's list. Tuned rows from
-            // PanSys40SaveTunedData are appended to that list and returned through dtPanSys.
+            //fill user input PVT table from VB class object
+            // Tuned rows from PanSys40SaveTunedData are appended to the caller's list and returned
+            // through dtPanSys.
             dtPan = dtPanSys;
 
             //Pan System PVT Tuning code converted to C#.
             //Pan System PVT Tuning Code uses mostly Datatables to pass data among its submodules. 
 
             DataTable fluiddt, exptinfodt, exdt, wtdt;
-            int fmid, exptID, dpID;
+            int fmid;
             int[] sums = new int[6];
-            double[] COBounds = new double[12];
-            // The array allocated on the previous line is discarded in favour of the one returned
-            // here.
-            COBounds = PanSys40SetCompPVTBounds();
+            double[] COBounds = PanSys40SetCompPVTBounds();
             double[] TCO_new = new double[12];
             int i, j;
             int[] comptTune = new int[12];
@@ -368,25 +356,14 @@ namespace PVTCalClass
                 }
 
                 WF4ComponentMapClass.WF4ComponentMappingClass eos = new WF4ComponentMapClass.WF4ComponentMappingClass();
-                double gg = 0;
-                double og = 0;
-                double cgr = 0;
-                double preG = 0;
-                double preO = 0;
-                double preCGR = 0;
-
-
-                og = dOilGravity;
-                gg = dGasGravity;
-                cgr = dCGR;
-                preO = dPreOilGravity;
-                preG = dPreGasGravity;
-                preCGR = dPreCGR;
+                double preG = dPreGasGravity;
+                double preO = dPreOilGravity;
+                double preCGR = dPreCGR;
 
                 // Maps the gravities and CGR to four-component properties, filling the arrays just
                 // allocated. The pre* values go in and come back by pointer and are copied to the
                 // ref parameters below.
-                eos.Wf4compMap(gg, og, cgr, &preG, &preO, &preCGR, WF4Componentmapclass);
+                eos.Wf4compMap(dGasGravity, dOilGravity, dCGR, &preG, &preO, &preCGR, WF4Componentmapclass);
 
                 dPreOilGravity = preO;
                 dPreGasGravity = preG;
@@ -517,16 +494,14 @@ namespace PVTCalClass
                         else if (dt == "SCALAR")
                         {
                             // startrow is 0 here, the saturation-pressure row.
-                            P = PanSys40SaveSatPr(tempdt, startrow);
-                            dTunedSatPress = P;
+                            dTunedSatPress = PanSys40SaveSatPr(tempdt, startrow);
                             startrow++;
                             {
                                 if (PanfluidType == FluidType.VolatileOil || PanfluidType == FluidType.Condensate)
                                 {
                                     // Uses the out-group flag of the saturation-pressure
                                     // experiment.
-                                    string n = PanSys40DerivedFluidTypeName(outgroup[exptcount]);
-                                    strTunedFluidType = n;
+                                    strTunedFluidType = PanSys40DerivedFluidTypeName(outgroup[exptcount]);
                                 }
                             }
                             dt = "TABULAR";
@@ -718,17 +693,10 @@ namespace PVTCalClass
          */
         private void PanSys40PopulateExptDataForTuning(ref DataTable exdt)
         {
-
-            DataRow r1 = exdt.NewRow();
-            for (Int32 i = 0; i < exdt.Columns.Count; i++)
-            {
-                r1[i] = -10000;
-            }
-            
             // Each lab row becomes a new data row. Unobserved columns stay at -10000.
             foreach(CCETuple lList_CCETuple in LabData)
             {
-                r1 = exdt.NewRow();
+                DataRow r1 = exdt.NewRow();
 
                 for(Int32 j=0; j<exdt.Columns.Count; j++)
                     r1[j] = -10000;
@@ -1047,12 +1015,7 @@ namespace PVTCalClass
 
         private double PanSys40SaveSatPr(DataTable dt, int startrow)
         {
-            double P = 0.0;
-            DataRow r1 = dt.Rows[startrow];
-
-            P = Double.Parse(r1[FortranConstants._satPData_3].ToString());
-
-            return P;
+            return Double.Parse(dt.Rows[startrow][FortranConstants._satPData_3].ToString());
         }
 
         private string PanSys40DerivedFluidTypeName(int compFluidType)
@@ -1080,14 +1043,11 @@ namespace PVTCalClass
          */
         private void PanSys40SaveTunedData(DataTable dt, int startrow, int nrows, bool bDoUnitConvert)
         {
-            int i = 0;
-            int rowIndex = startrow;
-
             // Row 0 is the saturation-pressure row. It is skipped here since it is read by
             // PanSys40SaveSatPr.
-            if (rowIndex > 0)
+            if (startrow > 0)
             {
-                for (int count = rowIndex; count < startrow + nrows; count++)
+                for (int count = startrow; count < startrow + nrows; count++)
                 {
                     DataRow r1 = dt.Rows[count];
                     CCETuple objCCE = new CCETuple();
@@ -1097,7 +1057,6 @@ namespace PVTCalClass
                     objCCE.GasViscosity = Double.Parse(r1[FortranConstants._mugData_12].ToString());
                     objCCE.OilViscosity = Double.Parse(r1[FortranConstants._muoData_17].ToString());
                     objCCE.Pressure = Double.Parse(r1[FortranConstants._pData_1].ToString());
-                    i++;
                     // Appends to dtPan, which is the caller's list, so tuned rows follow the
                     // original lab rows rather than replacing them.
                     dtPan.Add(objCCE);
