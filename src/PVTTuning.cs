@@ -207,8 +207,7 @@ namespace PVTCalClass
             GasViscosity                        // DataArray Position = 5/MU      
         }
         /// <summary>
-        /// Property codes as they appear in propTune. GetTuningSelection emits 2, 3 and 4, which
-        /// are Tc, Pc and Vc here.
+        /// Property codes as they appear in propTune: Tc, Pc and Vc.
         /// </summary>
         enum CCEPropertyIndex
         {
@@ -536,13 +535,13 @@ namespace PVTCalClass
             ArrayList propTune_MA = new ArrayList();
             ArrayList numCompTune_MA = new ArrayList();
 
-            // Gas viscosity data adds Vc (4) for components 1 and 2. With a single observation,
+            // Gas viscosity data adds Vc for components 1 and 2. With a single observation,
             // both share one group.
             if (obsSums[(int)CCEAttrs.GasViscosity] > 0)
             {
-                propTune_MA.Add(4);
+                propTune_MA.Add((int)CCEPropertyIndex.Vc);
                 comptTune_MA.Add(1);
-                propTune_MA.Add(4);
+                propTune_MA.Add((int)CCEPropertyIndex.Vc);
                 comptTune_MA.Add(2);
                 if (obsSums[(int)CCEAttrs.GasViscosity] == 1)
                 {
@@ -561,9 +560,9 @@ namespace PVTCalClass
             // Oil viscosity data adds Vc for components 3 and 4, grouped the same way.
             if (obsSums[(int)CCEAttrs.OilViscosity] > 0)
             {
-                propTune_MA.Add(4);
+                propTune_MA.Add((int)CCEPropertyIndex.Vc);
                 comptTune_MA.Add(3);
-                propTune_MA.Add(4);
+                propTune_MA.Add((int)CCEPropertyIndex.Vc);
                 comptTune_MA.Add(4);
                 if (obsSums[(int)CCEAttrs.OilViscosity] == 1)
                 {
@@ -590,19 +589,19 @@ namespace PVTCalClass
             // group. Example: 1 + 2 + 1 + 0 = 4 triggers this branch.
             if (totalAttr >= numComponents)
             {
-                propTune_MA.Add(2);
+                propTune_MA.Add((int)CCEPropertyIndex.Tc);
                 comptTune_MA.Add(3);
                 numCompTune_MA.Add(tunecount);
                 tunecount += 1;
-                propTune_MA.Add(2);
+                propTune_MA.Add((int)CCEPropertyIndex.Tc);
                 comptTune_MA.Add(4);
                 numCompTune_MA.Add(tunecount);
                 tunecount += 1;
-                propTune_MA.Add(3);
+                propTune_MA.Add((int)CCEPropertyIndex.Pc);
                 comptTune_MA.Add(3);
                 numCompTune_MA.Add(tunecount);
                 tunecount += 1;
-                propTune_MA.Add(3);
+                propTune_MA.Add((int)CCEPropertyIndex.Pc);
                 comptTune_MA.Add(4);
                 numCompTune_MA.Add(tunecount);
                 tunecount += 1;
@@ -614,42 +613,42 @@ namespace PVTCalClass
                 // under-determined.
                 if (sumOilAttr == 1)
                 {
-                    propTune_MA.Add(2);
+                    propTune_MA.Add((int)CCEPropertyIndex.Tc);
                     comptTune_MA.Add(4);
                     numCompTune_MA.Add(tunecount);
                     tunecount += 1;
                 }
                 else if (sumOilAttr >= 2 && obsSums[(int)CCEAttrs.LiqDrop] == 0)
                 {
-                    propTune_MA.Add(2);
+                    propTune_MA.Add((int)CCEPropertyIndex.Tc);
                     comptTune_MA.Add(3);
                     numCompTune_MA.Add(tunecount);
                     tunecount += 1;
-                    propTune_MA.Add(2);
+                    propTune_MA.Add((int)CCEPropertyIndex.Tc);
                     comptTune_MA.Add(4);
                     numCompTune_MA.Add(tunecount);
                     tunecount += 1;
                 }
                 else if (sumOilAttr >= 2 && obsSums[(int)CCEAttrs.LiqDrop] > 0)
                 {
-                    propTune_MA.Add(2);
+                    propTune_MA.Add((int)CCEPropertyIndex.Tc);
                     comptTune_MA.Add(3);
                     numCompTune_MA.Add(tunecount);
                     tunecount += 1;
-                    propTune_MA.Add(2);
+                    propTune_MA.Add((int)CCEPropertyIndex.Tc);
                     comptTune_MA.Add(4);
                     numCompTune_MA.Add(tunecount);
                     tunecount += 1;
-                    propTune_MA.Add(3);
+                    propTune_MA.Add((int)CCEPropertyIndex.Pc);
                     comptTune_MA.Add(4);
                     numCompTune_MA.Add(tunecount);
                     tunecount += 1;
                 }
                 if (sumGasAttr > 0)
                 {
-                    propTune_MA.Add(3);
+                    propTune_MA.Add((int)CCEPropertyIndex.Pc);
                     comptTune_MA.Add(3);
-                    propTune_MA.Add(3);
+                    propTune_MA.Add((int)CCEPropertyIndex.Pc);
                     comptTune_MA.Add(4);
                     if (sumGasAttr == 1)
                     {
