@@ -333,7 +333,7 @@ namespace PVTCalClass
 
                 double[] tunedValues = new double[12];
 
-                PVTManagedCode PVTManagedCode_sample = new PVTManagedCode();
+                PVTManagedCode objPVTManagedCode = new PVTManagedCode();
 
                 // Filled by the native routine, one entry per experiment. Entry 0 is later read to
                 // derive the fluid type name.
@@ -380,7 +380,7 @@ namespace PVTCalClass
 
                 // Tuned coefficients are written into TCO_new, one per selection entry in
                 // selection order. outgroup and exdtArr1 may also be written.
-                PVTTunedRes = PVTManagedCode_sample.TuneCompCorrelations(fmid, numExpts, numData, WF4Componentmapclass.MoleFractions, WF4Componentmapclass.MolecularWeights, WF4Componentmapclass.CriticalTemperatures, WF4Componentmapclass.CriticalPressures, WF4Componentmapclass.CriticalVolumes, WF4Componentmapclass.AcentricFactors, WF4Componentmapclass.PRVolumeShifts, exptinfoArr1, ptunelength, comptTune_NEW, propTune_NEW, numCompTune_NEW, exdtArr1, wtdtArr1, COBounds, TCO_new, outgroup);
+                PVTTunedRes = objPVTManagedCode.TuneCompCorrelations(fmid, numExpts, numData, WF4Componentmapclass.MoleFractions, WF4Componentmapclass.MolecularWeights, WF4Componentmapclass.CriticalTemperatures, WF4Componentmapclass.CriticalPressures, WF4Componentmapclass.CriticalVolumes, WF4Componentmapclass.AcentricFactors, WF4Componentmapclass.PRVolumeShifts, exptinfoArr1, ptunelength, comptTune_NEW, propTune_NEW, numCompTune_NEW, exdtArr1, wtdtArr1, COBounds, TCO_new, outgroup);
 
                 // TuningCoefficients and TCO_new now refer to the same array, so the reset below
                 // also overwrites TCO_new.
@@ -476,10 +476,10 @@ namespace PVTCalClass
                     int startrow = 0;
                     // The first info row is the scalar saturation-pressure experiment. After it is
                     // handled, every later experiment is read as a block of rows.
-                    string dt = "SCALAR";
+                    string dataType = "SCALAR";
                     for (int exptcount = 0; exptcount < exptinfodt.Rows.Count; exptcount++)
                     {
-                        if (dt == "TABULAR")
+                        if (dataType == "TABULAR")
                         {
                             DataRow dr2 = exptinfodt.Rows[exptcount];
                             // The data-point count stored in the info row tells how many flattened
@@ -490,7 +490,7 @@ namespace PVTCalClass
 
                             startrow = startrow + nrows;
                         }
-                        else if (dt == "SCALAR")
+                        else if (dataType == "SCALAR")
                         {
                             // startrow is 0 here, the saturation-pressure row.
                             dTunedSatPress = PanSys40SaveSatPr(tempdt, startrow);
@@ -503,7 +503,7 @@ namespace PVTCalClass
                                     strTunedFluidType = PanSys40DerivedFluidTypeName(outgroup[exptcount]);
                                 }
                             }
-                            dt = "TABULAR";
+                            dataType = "TABULAR";
                         }
                     }
                 }
